@@ -1202,6 +1202,8 @@ public class MainScene : Node2D
      }
      private void _on_quxiao_pressed()
      {
+         _AD_RANDOM = false;
+         _AD_SHANDIAN = false;
          ShowAlarmGiftTopic(false, false);
      }
 

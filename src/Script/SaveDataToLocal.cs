@@ -43,14 +43,14 @@ public class SaveDataToLocal : Node2D
     public void SaveUserData(Godot.Collections.Dictionary d)
     {
         var file = new File();
-        if(!file.FileExists(userdata_db_path) && file.OpenEncryptedWithPass(userdata_db_path, File.ModeFlags.Write, _db_pwd) == Error.Ok)
+        if(file.OpenEncryptedWithPass(userdata_db_path, File.ModeFlags.Write, _db_pwd) == Error.Ok)
         {
             file.StoreVar(d);
             file.Close();			
         }
     }
 
-    Godot.Collections.Dictionary GetUserData()
+    public Godot.Collections.Dictionary GetUserData()
     {
         Godot.Collections.Dictionary d = new Godot.Collections.Dictionary();
         var file = new File();
@@ -102,6 +102,12 @@ public class SaveDataToLocal : Node2D
     {
         Godot.Collections.Dictionary d = Getdata();
         d["sound"]  = _sound_status;
+        Setdata(d);
+    }
+    public void SetResumeStatus(bool _status)
+    {
+        Godot.Collections.Dictionary d = Getdata();
+        d["resume"] = _status ? 1 : 0;
         Setdata(d);
     }
 }

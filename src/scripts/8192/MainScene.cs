@@ -190,6 +190,21 @@ public class MainScene : Node2D
             _guide.GlobalPosition = _tilemap.MapToWorld(new Vector2(3,2));
 
             UpdateSound(_data.GetSoundStatus());
+            if (_gc._from_resume){
+                Godot.Collections.Dictionary d = _data.GetUserData();
+                Godot.Collections.Dictionary _tiles = d["tiles"] as Godot.Collections.Dictionary;
+                foreach (Vector2 _cell in _tiles.Keys)
+                {
+                    SpriteNode _mm = _SpriteNodeScene.Instance() as SpriteNode;
+                    _SpriteNodeRoot.AddChild(_mm);
+                    _mm.SetMyIdentity((int)_tiles[_cell]);
+                    _mm.MyCell = _cell;
+                    _mm.GlobalPosition = _tilemap.MapToWorld(_mm.MyCell) + _tilemap_offset;
+                    _Cell2SpriteNode.Add(_cell, _mm);
+                }
+                _xiaochuduoshao = (int)d["xiaochuduoshao"];
+                _gc._from_resume = false;
+            }
             DealingCards();
             _IsStartGame = true;
          }
@@ -329,6 +344,19 @@ public class MainScene : Node2D
              _guide.GlobalPosition = _tilemap.MapToWorld(_mm.MyCell);
 
              _IsSlowDroping =true;
+             SaveGame();
+         }
+         private void SaveGame(){
+             Godot.Collections.Dictionary _tiles = new Godot.Collections.Dictionary();
+             foreach (Vector2 i in _Cell2SpriteNode.Keys)
+             {
+                 _tiles.Add(i, _Cell2SpriteNode[i].GetMyIdentity());
+             }
+             Godot.Collections.Dictionary d = new Godot.Collections.Dictionary();
+             d.Add("tiles", _tiles);
+             d.Add("xiaochuduoshao", _xiaochuduoshao);
+             _data.SaveUserData(d);
+             _data.SetResumeStatus(true);
          }
          private List<int> all_indes(){
             List<int> _list = new List<int>();
@@ -1067,6 +1095,7 @@ public class MainScene : Node2D
          if (_yes_no){
             
              _IsStartGame = false;
+             _data.SetResumeStatus(false);
              SetButtonDisable(true);
              _node.Visible =true;
              Vector2 _final_position = _node.GlobalPosition;

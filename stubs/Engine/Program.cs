@@ -76,15 +76,15 @@ namespace Engine
                 case "down":
                 case "up": Tree.Input(new InputEventMouseButton { ButtonIndex = 1, Pressed = words[0] == "down", Position = At(words) }); break;
                 case "move": Tree.Input(new InputEventMouseMotion { Position = At(words) }); break;
-                case "show": Show(words.Length > 1 ? Scene.GetNode(words[1]) : Scene, ""); return;
+                case "show": Show(words.Length > 1 ? Scene.GetNode(words[1]) : Scene, "", Vector2.Zero); return;
                 case "closebanner": Sdk.CloseBanner(); break;
                 default: Console.WriteLine("  unknown command"); return;
             }
             Tree.Frame();
         }
 
-        // What a player sees: a hidden node is named, but not what it holds.
-        static void Show(Node node, string indent)
+        // What a player sees: a hidden node is named, but not what it holds; a position where it differs from the parent's.
+        static void Show(Node node, string indent, Vector2 parentAt)
         {
             var line = $"{indent}{node.Name} ({node.GetType().Name})";
             if (node is CanvasItem item && !item.Visible) line += " hidden";
@@ -96,10 +96,10 @@ namespace Engine
             if (node is AudioStreamPlayer2D a && a.Playing) line += " playing";
             if (node is CanvasItem m && m.Material != null) line += " shader";
             var at = node is Node2D n2 ? n2.GlobalPosition : node is Control c ? c.RectGlobalPosition : Vector2.Zero;
-            if (at != Vector2.Zero) line += " at " + at;
+            if (at != parentAt) line += " at " + at;
             Console.WriteLine(line);
             if (node is CanvasItem hidden && !hidden.Visible) return;
-            foreach (Node child in node.GetChildren()) Show(child, indent + "  ");
+            foreach (Node child in node.GetChildren()) Show(child, indent + "  ", at);
         }
 
         public static void Main()

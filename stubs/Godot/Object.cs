@@ -106,7 +106,6 @@ namespace Godot
 
         public T GetNode<T>(string path) where T : class => (T)(object)GetNode(path);
         public Collections.Array GetChildren() => new Collections.Array(Children.ToArray());
-        public Node GetParent() => Parent;
         public SceneTree GetTree() => SceneTree.Instance;
         public Viewport GetViewport() => SceneTree.Instance.Root;
         public void QueueFree() => SceneTree.Instance.FreeQueue.Add(this);

@@ -35,7 +35,7 @@ namespace Godot
         // Godot calls script methods by name, private ones too; engine methods go by their snake_case name.
         public object Call(string method, params object[] args)
         {
-            string pascal = string.Concat(method.Split('_').Select(p => p.Length == 0 ? "" : char.ToUpper(p[0]) + p.Substring(1)));
+            string pascal = Pascal(method);
             for (Type t = GetType(); t != null; t = t.BaseType)
                 foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
@@ -49,8 +49,8 @@ namespace Godot
         internal static object ConvertTo(object value, Type type) =>
             value == null || type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type);
 
-        PropertyInfo Property(string name) =>
-            GetType().GetProperty(string.Concat(name.Split('_').Select(p => char.ToUpper(p[0]) + p.Substring(1))));
+        static string Pascal(string name) => string.Concat(name.Split('_').Select(p => p.Length == 0 ? "" : char.ToUpper(p[0]) + p.Substring(1)));
+        PropertyInfo Property(string name) => GetType().GetProperty(Pascal(name));
         internal object GetProp(string name) => Property(name).GetValue(this);
         internal void SetProp(string name, object value) { var p = Property(name); p.SetValue(this, ConvertTo(value, p.PropertyType)); }
     }

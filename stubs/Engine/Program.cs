@@ -14,7 +14,7 @@ namespace Engine
         public SceneTree Tree { get; }
         public TapSdk Sdk { get; } = new TapSdk();
 
-        public static string ProjectDir()
+        static string ProjectDir()
         {
             for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
                 if (System.IO.File.Exists(Path.Combine(dir.FullName, "src", "project.godot"))) return Path.Combine(dir.FullName, "src");
@@ -53,7 +53,7 @@ namespace Engine
 
         static Vector2 At(string[] words) => new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
 
-        public void Wait(float seconds)
+        void Wait(float seconds)
         {
             for (int i = (int)Math.Round(seconds * 60); i > 0; i--) Tree.Frame();
         }

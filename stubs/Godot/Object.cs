@@ -27,8 +27,7 @@ namespace Godot
         {
             if (!_signals.TryGetValue(signal, out var list)) return Error.Unavailable;
             list.RemoveAll(c => !IsInstanceValid(c.Target));
-            foreach (var c in list.ToList())
-                if (IsInstanceValid(c.Target)) c.Target.Call(c.Method, args.Concat(c.Binds).ToArray());
+            foreach (var c in list.ToList()) c.Target.Call(c.Method, args.Concat(c.Binds).ToArray());
             return Error.Ok;
         }
 
@@ -110,12 +109,7 @@ namespace Godot
         public Viewport GetViewport() => SceneTree.Instance.Root;
         public void QueueFree() => SceneTree.Instance.FreeQueue.Add(this);
 
-        public SceneTreeTween CreateTween()
-        {
-            var tween = new SceneTreeTween(this);
-            SceneTree.Instance.Tweens.Add(tween);
-            return tween;
-        }
+        public SceneTreeTween CreateTween() => SceneTree.Instance.AddTween(this);
 
         internal IEnumerable<Node> All() => new[] { this }.Concat(Children.ToList().SelectMany(c => c.All()));
     }
@@ -134,7 +128,7 @@ namespace Godot
         public Viewport Root { get; }
         public Node CurrentScene { get; private set; }
         public Vector2 MousePosition { get; private set; }
-        internal readonly List<SceneTreeTween> Tweens = new List<SceneTreeTween>();
+        readonly List<SceneTreeTween> Tweens = new List<SceneTreeTween>();
         internal readonly List<Node> FreeQueue = new List<Node>();
         readonly List<Action> _deferred = new List<Action>();
         PackedScene _pending;
@@ -146,9 +140,12 @@ namespace Godot
             Root.Enter();
         }
 
-        public SceneTreeTween CreateTween()
+        public SceneTreeTween CreateTween() => AddTween(null);
+
+        // A tween made by a node stops when that node is freed.
+        internal SceneTreeTween AddTween(Node bound)
         {
-            var tween = new SceneTreeTween(null);
+            var tween = new SceneTreeTween(bound);
             Tweens.Add(tween);
             return tween;
         }

@@ -75,6 +75,14 @@ public class JobTests
         p.Drops((1, 2), (1, 4));
         Assert.Equal((2, 4), (p.At(1, 8), p.At(1, 7)));
         Assert.Equal(new Vector2(119, 778), p.Board[new Vector2(1, 7)].GlobalPosition);
+
+        var held = new Play();
+        held.Drops((3, 2), (3, 4), (3, 2), (3, 4));
+        held.Card.SetMyIdentity(8);
+        held.Run("down 300 500");
+        while (!(bool)held["_IsDroping"]) held.Run("wait 0.1");
+        held.Run("up 300 500", "wait 1");
+        Assert.Equal((8, 5, new Vector2(3, 2)), (held.At(3, 4), held.Board.Count, held.Card.MyCell));
     }
 
     [Fact]
@@ -195,6 +203,11 @@ public class JobTests
         Assert.True((bool)p["_IsStartGame"]);
         Assert.Equal(new Vector2(3, 2), p.Card.MyCell);
         Assert.True(Godot.Object.IsInstanceValid(p.Card));
+
+        var onEqual = new Play();
+        onEqual.Drops((5, 2), (5, 4), (5, 2), (5, 4), (5, 2), (5, 2));
+        onEqual.Run("press " + ResumeForAd, "down 300 500", "up 300 500", "wait 2");
+        Assert.Equal((2, 5), (onEqual.At(5, 4), onEqual.Board.Count));
     }
 
     [Fact]

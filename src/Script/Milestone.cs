@@ -137,7 +137,7 @@ public class Milestone : Godot.Node
 		string codes = @"shader_type canvas_item;
 
 // The color that flashes when highlighting the sprite
-uniform vec4 highlight_color : source_color = vec4(1.0, 1.0, 1.0, 1.0);
+uniform vec4 highlight_color : hint_color = vec4(1.0, 1.0, 1.0, 1.0);
 
 // Used to control the time between flashes
 uniform float frequency : hint_range(0.0, 25.0) = 0.35;

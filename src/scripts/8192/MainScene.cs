@@ -420,6 +420,7 @@ public class MainScene : Node2D
                 _CurrentSpriteNode.GlobalPosition += new Vector2(0,0.1f);
                 }else{
                     _IsSlowDroping = false;
+                    _IsPressed = false;
                     DropDownAction();
                 }
             }
@@ -443,7 +444,7 @@ public class MainScene : Node2D
             foreach (Vector2 item in _all_direction)
             {
                 Vector2 _nextcell = _CurrentSpriteNode.MyCell + item;
-                if (_Cell2SpriteNode.ContainsKey(_nextcell) && _Cell2SpriteNode[_nextcell].GetMyIdentity() == _CurrentSpriteNode.GetMyIdentity()){
+                if (IsInstanceValid(_CurrentSpriteNode) && _Cell2SpriteNode.ContainsKey(_nextcell) && _Cell2SpriteNode[_nextcell].GetMyIdentity() == _CurrentSpriteNode.GetMyIdentity()){
                     _dengdaichuli.Add(_nextcell);
                 }
             }
@@ -1173,6 +1174,7 @@ public class MainScene : Node2D
             UpdateGiftStatus();
             SetGameOver(false);
             _IsStartGame = true;
+            _IsMergeing = true;
             DropSquareV2();
             _IsDroping = false;
 

@@ -10,7 +10,7 @@ public class SpriteNode : Node2D
 
 	int _MyIdentity;
 	Vector2 _MyCell = Vector2.Zero;
-	bool _IsAlie;
+	bool _IsAlive;
 
 	Particles2D _CPUParticles2D;
 	Particles2D _tail;
@@ -42,14 +42,14 @@ public class SpriteNode : Node2D
 		set
 		{
 			_MyCell = value;
-			_IsAlie = true;
+			_IsAlive = true;
 		}
 	}
 
 
 	public bool IsAlive()
 	{
-		return _IsAlie;
+		return _IsAlive;
 	}
 
 

@@ -192,12 +192,12 @@ public class test : Node2D
 	{
 		List<Vector2 > result = new List<Vector2>();
 
-		Vector2 t = ArondFor(source_vec , (float)angleDegrees);
+		Vector2 t = AroundFor(source_vec , (float)angleDegrees);
 
 
 		for(int i = 0;i<5;i++)
 		{
-			t = ArondFor(t , (float)angleDegrees);
+			t = AroundFor(t , (float)angleDegrees);
 			result.Add(t);
 		}
 
@@ -206,13 +206,13 @@ public class test : Node2D
 		return result;
 	}
 
-	Vector2 ArondFor(Vector2 _source , float _current_angle_degress)
+	Vector2 AroundFor(Vector2 _source , float _current_angle_degrees)
 	{
 		double x0 = _source.x;
 		double y0 = _source.y;
 		double radius = 20;
 		Random r = new Random(Guid.NewGuid().GetHashCode());
-		double angle = (_current_angle_degress + r.Next(-30,30)) * Math.PI / 180;
+		double angle = (_current_angle_degrees + r.Next(-30,30)) * Math.PI / 180;
 		double x = x0 + radius * Math.Cos(angle);
 		double y = y0 + radius * Math.Sin(angle);
 

@@ -2,18 +2,18 @@ using Godot;
 
 public class breakEffect : Sprite
 {
-    Godot.Position2D _center_postion;
+    Godot.Position2D _center_position;
 
     // Called when the node enters the scene tree for the first time.
     public override void _Ready()
     {
-        this._center_postion = new Position2D();
+        this._center_position = new Position2D();
     }
 
     public void StartEffect()
     {
         var vec2 = new Vector2(this.Position.x + 45, this.Position.y + 45);
-        this._center_postion.Position = vec2;
+        this._center_position.Position = vec2;
 
         CreateSheetSprite();
 
@@ -30,7 +30,7 @@ public class breakEffect : Sprite
     {
         var offset = new Vector2(-50,-50);
         Godot.Vector2 middle_center_pos = offset + new Vector2(45,45);
-        _center_postion.Position =  middle_center_pos;
+        _center_position.Position =  middle_center_pos;
         var tween = this.CreateTween();//新god版本目前取消了parallel方法，所以用createTween()代替new Tween();
         tween.SetParallel();//用这种方式设置平行多动画
 
@@ -53,7 +53,7 @@ public class breakEffect : Sprite
                                     new Vector2((float)x,(float)y),
                                     new Vector2(25,25)
                                     );// 这个region_rect参数是Rect2的数据模型
-                var dir = this._center_postion.Position.DirectionTo(spr.Position);
+                var dir = this._center_position.Position.DirectionTo(spr.Position);
                 tween.TweenProperty(spr, "position", spr.Position + (dir * 50), 0.4f).SetDelay(0.1f);
                 tween2.TweenProperty(spr, "scale", new Vector2(0.01f,0.01f), 0.3f).SetDelay(0.1f);
             }

@@ -29,8 +29,8 @@ public class MainScene : Node2D
     bool _IsStartFinding = false;
     Tween _mergesquaretween;
     int _NumberOfSuccessiveMerges ;
-    AudioStreamPlayer2D _autio_leftrightmoveing;
-    AudioStreamPlayer2D _autio_button_pressed;
+    AudioStreamPlayer2D _audio_leftrightmoveing;
+    AudioStreamPlayer2D _audio_button_pressed;
 
     AudioStreamPlayer2D _audio_merge;
     AudioStreamPlayer2D _audio_dropdown;
@@ -46,7 +46,7 @@ public class MainScene : Node2D
     Node2D _shandianNodeRoot;
 
     int _shandian_total_count;
-        PackedScene _breckeffectscene;
+        PackedScene _breakeffectscene;
         bool _last_shandian;
         AudioStreamPlayer2D _audio_sound_broken;
     SaveDataToLocal _data;
@@ -71,8 +71,8 @@ public class MainScene : Node2D
             _AnimationPlayer = GetNode("AnimationPlayer") as AnimationPlayer;
             _audio_dropdown = GetNode("sound/dropdown") as AudioStreamPlayer2D;
             _audio_merge = GetNode("sound/merge") as AudioStreamPlayer2D;
-            _autio_button_pressed = GetNode("sound/buttonpressed") as AudioStreamPlayer2D;
-            _autio_leftrightmoveing = GetNode("sound/leftrightmoveing") as AudioStreamPlayer2D;
+            _audio_button_pressed = GetNode("sound/buttonpressed") as AudioStreamPlayer2D;
+            _audio_leftrightmoveing = GetNode("sound/leftrightmoveing") as AudioStreamPlayer2D;
             _mergesquaretween = GetNode("mergesquaretween") as Tween;
             _MoveingTween = GetNode("moveingtween") as Tween;
             _DropingTween = GetNode("dropingtween") as Tween;
@@ -82,7 +82,7 @@ public class MainScene : Node2D
             _guide = GetNode("Contorl/Guide") as Sprite;
             _shandianScene = GD.Load("res://scenes/test.tscn") as PackedScene;
             _shandianNodeRoot = GetNode("effectnode/shandianNodeRoot") as Node2D;
-            _breckeffectscene =  GD.Load("res://scenes/breakEffect.tscn") as PackedScene;
+            _breakeffectscene =  GD.Load("res://scenes/breakEffect.tscn") as PackedScene;
             PackedScene _data_scene= GD.Load("res://scenes/SaveDataToLocal.tscn") as PackedScene;
             _data = _data_scene.Instance() as SaveDataToLocal;
             _data.initdata();
@@ -218,7 +218,7 @@ public class MainScene : Node2D
 
             GD.Print("callback_CustomSignal_shandian_completed",_completed_cell);
 
-            breakEffect _bEffect = _breckeffectscene.Instance() as breakEffect;
+            breakEffect _bEffect = _breakeffectscene.Instance() as breakEffect;
             _shandianNodeRoot.AddChild(_bEffect);
             _bEffect.GlobalPosition = _tilemap.MapToWorld(_completed_cell) + _tilemap_offset;
 
@@ -680,7 +680,7 @@ public class MainScene : Node2D
                 _MoveingTween.Start();
 
                 if (_data.GetSoundStatus() == globalconfig.sound_on ){
-                _autio_leftrightmoveing.Playing = true;    
+                _audio_leftrightmoveing.Playing = true;    
                 }
                 
                 
@@ -734,7 +734,7 @@ public class MainScene : Node2D
             _NumberOfSuccessiveMerges =0;
            _Cell2SpriteNode.Add(_last_cell,_CurrentSpriteNode);
 
-           if (OutsideOfEdeg()){
+           if (OutsideOfEdge()){
                 GD.Print("----->>>  GameOver  <<<<----- ");
                 SetGameOver(true);
                 return ;
@@ -746,7 +746,7 @@ public class MainScene : Node2D
 
         }
 
-        private bool OutsideOfEdeg(){
+        private bool OutsideOfEdge(){
           
           bool _ret = false;
 
@@ -764,7 +764,7 @@ public class MainScene : Node2D
            
         }
 //-------------------------------   监听点击和滑动
-        private bool IsallowClick(Vector2 _mouse_vector2){
+        private bool IsAllowClick(Vector2 _mouse_vector2){
             bool _ret = false;
             Vector2 _vectormap = _tilemap.WorldToMap(_mouse_vector2);
              if (_total_cell.Contains(_vectormap)){
@@ -784,7 +784,7 @@ public class MainScene : Node2D
                   
                    GD.Print(GetGlobalMousePosition());
            
-                   if (_InputEventMouseButton.ButtonIndex == 1 && IsallowClick(GetGlobalMousePosition()) && _IsStartGame && _IsMergeing==false && _IsMoveingLeftRight == false && _IsDroping==false){
+                   if (_InputEventMouseButton.ButtonIndex == 1 && IsAllowClick(GetGlobalMousePosition()) && _IsStartGame && _IsMergeing==false && _IsMoveingLeftRight == false && _IsDroping==false){
                        _IsPressed = true;
                        _FirstClickPosition = GetGlobalMousePosition();
                    }
@@ -827,7 +827,7 @@ public class MainScene : Node2D
 
         private void _on_restartbutton_pressed()
         {
-            _autio_button_pressed.Playing = true;    
+            _audio_button_pressed.Playing = true;    
             _AnimationPlayer.Play("changetomain");
         }
         private void changetomain()
@@ -843,14 +843,14 @@ public class MainScene : Node2D
                 _data.SetSoundStatus(globalconfig.sound_off); 
             }else{
                 _data.SetSoundStatus(globalconfig.sound_on);
-                _autio_button_pressed.Playing = true;    
+                _audio_button_pressed.Playing = true;    
             }
 
              UpdateSound(_data.GetSoundStatus()); 
         }
 
 
-        Vector2 GetRondomAroundFor(Vector2 _pos){
+        Vector2 GetRandomAroundFor(Vector2 _pos){
             return new Vector2(GetRandomOfRange(65)+_pos.x,GetRandomOfRange(65)+_pos.y);
 
         }
@@ -867,7 +867,7 @@ public class MainScene : Node2D
                 _CoinNodeRoot.AddChild(_sprite);
                 _list.Add(_sprite);
                 _sprite.GlobalPosition= pos;
-                Vector2 _target_position = GetRondomAroundFor(pos);
+                Vector2 _target_position = GetRandomAroundFor(pos);
                  _tween.TweenProperty(_sprite,"global_position",_target_position,0.05f);
                
             }

@@ -28,10 +28,10 @@ public class RuleTests
     {
         var p = new Play();
         var milestone = p.Node<Milestone>("effectnode/Milestone");
-        Assert.True(milestone.SetComplet(512, Vector2.Zero));
-        Assert.False(milestone.SetComplet(512, Vector2.Zero));
-        Assert.Equal(1024, milestone.CurrentWaitComplet());
-        foreach (var n in new[] { 1024, 2048, 4096, 8192 }) milestone.SetComplet(n, Vector2.Zero);
+        Assert.True(milestone.SetComplete(512, Vector2.Zero));
+        Assert.False(milestone.SetComplete(512, Vector2.Zero));
+        Assert.Equal(1024, milestone.CurrentWaitComplete());
+        foreach (var n in new[] { 1024, 2048, 4096, 8192 }) milestone.SetComplete(n, Vector2.Zero);
         p.Run("wait 0.1");
         var pinned = milestone.GetNode("spritenoderoot").GetChildren().Cast<SpriteNode>().ToList();
         Assert.Equal(5, pinned.Count);
@@ -58,12 +58,12 @@ public class RuleTests
         new Play(start: false);
         var data = new SaveDataToLocal();
         data.initdata();
-        Assert.Equal((globalconfig.sound_on, false, false), (data.GetSoundStatus(), data.IsAgrrenPrivacy(), data.GetResumeStatus()));
+        Assert.Equal((globalconfig.sound_on, false, false), (data.GetSoundStatus(), data.IsAgreePrivacy(), data.GetResumeStatus()));
         data.SetSoundStatus(globalconfig.sound_off);
-        data.SetAgrrenPrivacy(true);
+        data.SetAgreePrivacy(true);
         data.SetResumeStatus(true);
         var next = new SaveDataToLocal();
         next.initdata();
-        Assert.Equal((globalconfig.sound_off, true, true), (next.GetSoundStatus(), next.IsAgrrenPrivacy(), next.GetResumeStatus()));
+        Assert.Equal((globalconfig.sound_off, true, true), (next.GetSoundStatus(), next.IsAgreePrivacy(), next.GetResumeStatus()));
     }
 }

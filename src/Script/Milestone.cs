@@ -31,7 +31,7 @@ public class Milestone : Godot.Node
 		MilestonePosition.Add(4096,new Vector2(411,201.5f));
 		MilestonePosition.Add(8192,new Vector2(459,201.5f));
 	}
-	public int CurrentWaitComplet()
+	public int CurrentWaitComplete()
 	{
 		int rsp = 9999;
 		foreach(int _key in MilestoneDict.Keys)
@@ -46,9 +46,9 @@ public class Milestone : Godot.Node
 
 		return rsp;
 	}
-	public bool SetComplet(int _n , Vector2 _source_position)
+	public bool SetComplete(int _n , Vector2 _source_position)
 	{
-		GD.Print("SetComplet:" , _n);
+		GD.Print("SetComplete:" , _n);
 		bool rs = false;
 
 		if (MilestoneDict.ContainsKey(_n))
@@ -81,9 +81,9 @@ public class Milestone : Godot.Node
 
 				tween.TweenProperty(_sn,"global_position",MilestonePosition[_n],0.3f).SetDelay(1f);
 				tween2.TweenProperty(_sn,"scale",new Vector2(0.378f,0.378f),0.3f).SetDelay(1f);
-				tween3.TweenCallback(this,"huacallbacl").SetDelay(1f);
+				tween3.TweenCallback(this,"huacallback").SetDelay(1f);
 
-				tween.TweenCallback(this,"CompletCallBacl" , new Godot.Collections.Array(_n));
+				tween.TweenCallback(this,"CompleteCallBack" , new Godot.Collections.Array(_n));
 			
 
 
@@ -95,14 +95,14 @@ public class Milestone : Godot.Node
 		 	
 		return rs;
 	}
-	void CompletCallBacl(int _n)
+	void CompleteCallBack(int _n)
 	{
 		GD.Print("complet: sn position:" , _sn.GlobalPosition);
 		
 		_gc.EmitSignal("CustomSignal_Milestone_completed" ,_n);
 	
 	}
-	void huacallbacl()
+	void huacallback()
 	{
 		_hua_runing = false;
 		_hua.Visible = false;

@@ -67,18 +67,18 @@ public class SaveDataToLocal : Node2D
     {
         return (int)Getdata()["resume"] == 1;
     }
-    public void SetAgrrenPrivacy(bool _status)
+    public void SetAgreePrivacy(bool _status)
     {
         Godot.Collections.Dictionary d = Getdata();
         if(_status)
-            d["AgreePrivacy"] = globalconfig.agrrenprivacy;
+            d["AgreePrivacy"] = globalconfig.agreeprivacy;
         else
             d["AgreePrivacy"] = globalconfig.uncheckprivacy;
         Setdata(d);
     }
-    public bool IsAgrrenPrivacy()
+    public bool IsAgreePrivacy()
     {
-        return (int)Getdata()["AgreePrivacy"] == globalconfig.agrrenprivacy;
+        return (int)Getdata()["AgreePrivacy"] == globalconfig.agreeprivacy;
     }
     Godot.Collections.Dictionary Getdata()
     {

@@ -33,7 +33,7 @@ public class HomeScene : Node2D
          (this.GetNode("Buttons") as Node2D).GlobalPosition += new Vector2(0,t_offset);
          this._privacy_control_node.GlobalPosition += new Vector2(0,t_offset/2/2);
 
-        if(_data.IsAgrrenPrivacy())
+        if(_data.IsAgreePrivacy())
         {
             _agreement_checkbox.Pressed = true;
             if(_data.GetResumeStatus())//有存档
@@ -46,7 +46,7 @@ public class HomeScene : Node2D
 
     private void _on_AgreementCheckBox_pressed()
     {
-        _data.SetAgrrenPrivacy(_agreement_checkbox.Pressed);
+        _data.SetAgreePrivacy(_agreement_checkbox.Pressed);
         if(!_agreement_checkbox.Pressed) 
         {
             _resumegame_button.Disabled = true;

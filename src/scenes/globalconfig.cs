@@ -6,11 +6,11 @@ public class globalconfig : Node
     public static readonly int sound_on = 1;
     public static readonly int sound_off = 2;
 
-    public static readonly int agrrenprivacy = 0;
+    public static readonly int agreeprivacy = 0;
     public static readonly int uncheckprivacy = 1;
 
     public static readonly int nandu_zhengjianandu = 0;
-    public static readonly int nandu_randome = 1;
+    public static readonly int nandu_random = 1;
     public static readonly int nandu_jiuhuo = 2;
 
     public  int shandian_max = 350;

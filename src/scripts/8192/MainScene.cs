@@ -111,7 +111,7 @@ public class MainScene : Node2D
 
          FixScreen();
         StartGame();
-        GD.Print("from resume:",_gc._from_resume," Milestone:",_Milestone.CurrentWaitComplet());
+        GD.Print("from resume:",_gc._from_resume," Milestone:",_Milestone.CurrentWaitComplete());
 
 
         }
@@ -300,7 +300,7 @@ public class MainScene : Node2D
 
              SpriteNode _mm = _SpriteNodeScene.Instance() as SpriteNode;
 
-             int _n = globalconfig.nandu_randome;
+             int _n = globalconfig.nandu_random;
              if (_xiaochuduoshao > 25){
                  if( _xiaochuduoshao/25 == 12 ){
                      if (_total_cards.Contains(64)== false)
@@ -324,7 +324,7 @@ public class MainScene : Node2D
                        if ( _Cell2SpriteNode.Count > 20){
                          _n = globalconfig.nandu_jiuhuo;
                      }else{
-                          _n = globalconfig.nandu_randome;;
+                          _n = globalconfig.nandu_random;
                      }
                  }
 
@@ -475,7 +475,7 @@ public class MainScene : Node2D
                     bool _r = false;
                     foreach (Vector2 item in _Cell2SpriteNode.Keys)
                     {
-                          _r = _Milestone.SetComplet(_Cell2SpriteNode[item].GetMyIdentity(),_tilemap.MapToWorld(item) + _tilemap_offset);
+                          _r = _Milestone.SetComplete(_Cell2SpriteNode[item].GetMyIdentity(),_tilemap.MapToWorld(item) + _tilemap_offset);
                         if (_r){
                             _IsStartGame =false;
                             break;
@@ -538,7 +538,7 @@ public class MainScene : Node2D
                   bool _r = false;
                     foreach (Vector2 item in _Cell2SpriteNode.Keys)
                     {
-                          _r = _Milestone.SetComplet(_Cell2SpriteNode[item].GetMyIdentity(),_tilemap.MapToWorld(item) + _tilemap_offset);
+                          _r = _Milestone.SetComplete(_Cell2SpriteNode[item].GetMyIdentity(),_tilemap.MapToWorld(item) + _tilemap_offset);
                         if (_r){
                             _IsStartGame=false;
                             break;

@@ -717,7 +717,7 @@ public class MainScene : Node2D
               _DropingTween.InterpolateProperty(_CurrentSpriteNode,"global_position",
                  _CurrentSpriteNode.GlobalPosition,_newPosition,0.3f,
                  Tween.TransitionType.Sine,Tween.EaseType.InOut,0);
-             _DropingTween.InterpolateCallback(this,0.31f, "_on_dropingtween_tween_all_completed2",
+             _DropingTween.InterpolateCallback(this,0.31f, "DropDownCompletedCallBack",
                  _lastMap);
             
               _DropingTween.Start();
@@ -729,7 +729,7 @@ public class MainScene : Node2D
 
             
         }
-        private void _on_dropingtween_tween_all_completed2(Vector2 _last_cell){
+        private void DropDownCompletedCallBack(Vector2 _last_cell){
                 
             _NumberOfSuccessiveMerges =0;
            _Cell2SpriteNode.Add(_last_cell,_CurrentSpriteNode);

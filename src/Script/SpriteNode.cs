@@ -12,12 +12,12 @@ public class SpriteNode : Node2D
 	Vector2 _MyCell = Vector2.Zero;
 	bool _IsAlive;
 
-	Particles2D _CPUParticles2D;
+	Particles2D _Particles2D;
 	Particles2D _tail;
 	public override void _Ready()
 	{
 		_tail = GetNode("tail") as Particles2D;
-		_CPUParticles2D = GetNode("Particles2D") as Particles2D;
+		_Particles2D = GetNode("Particles2D") as Particles2D;
 		_SpriteNodeRoot = GetNode("number") as Node2D;
 	}
     public void SetMyIdentity(int _num)
@@ -56,8 +56,8 @@ public class SpriteNode : Node2D
 	public void SetMergeEffect()
 	{
 		_tail.Modulate = GetCurrentColor();
-		_CPUParticles2D.Emitting = false;
-		_CPUParticles2D.Emitting = true;
+		_Particles2D.Emitting = false;
+		_Particles2D.Emitting = true;
 		_tail.Emitting = true;
 	}
     Color GetCurrentColor()

@@ -47,10 +47,10 @@ public class test : Node2D
 
 		this._target_cell = _target_cell;
 
-		this._data1 = prog(t,_target);
+		this._data1 = GetShandianPath(t,_target);
 		_IsStart1 = true;
 
-		this._data2 = prog(t,_target);
+		this._data2 = GetShandianPath(t,_target);
 		_IsStart2 = true;
 		
 		_global_start = true;
@@ -135,7 +135,7 @@ public class test : Node2D
 	}
 
 
-	List<Vector2> prog(Vector2 start , Vector2 end)
+	List<Vector2> GetShandianPath(Vector2 start , Vector2 end)
 	{
 		SetStaticShandian(start , end);
 		List<Vector2> result = new List<Vector2>();

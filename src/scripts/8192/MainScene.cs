@@ -195,12 +195,12 @@ public class MainScene : Node2D
                 Godot.Collections.Dictionary _tiles = d["tiles"] as Godot.Collections.Dictionary;
                 foreach (Vector2 _cell in _tiles.Keys)
                 {
-                    SpriteNode _mm = _SpriteNodeScene.Instance() as SpriteNode;
-                    _SpriteNodeRoot.AddChild(_mm);
-                    _mm.SetMyIdentity((int)_tiles[_cell]);
-                    _mm.MyCell = _cell;
-                    _mm.GlobalPosition = _tilemap.MapToWorld(_mm.MyCell) + _tilemap_offset;
-                    _Cell2SpriteNode.Add(_cell, _mm);
+                    SpriteNode _node = _SpriteNodeScene.Instance() as SpriteNode;
+                    _SpriteNodeRoot.AddChild(_node);
+                    _node.SetMyIdentity((int)_tiles[_cell]);
+                    _node.MyCell = _cell;
+                    _node.GlobalPosition = _tilemap.MapToWorld(_node.MyCell) + _tilemap_offset;
+                    _Cell2SpriteNode.Add(_cell, _node);
                 }
                 _xiaochuduoshao = (int)d["xiaochuduoshao"];
                 _gc._from_resume = false;
@@ -298,9 +298,9 @@ public class MainScene : Node2D
 
               GD.Print("---------DealingCards --------- debug2");
 
-             SpriteNode _mm = _SpriteNodeScene.Instance() as SpriteNode;
+             SpriteNode _node = _SpriteNodeScene.Instance() as SpriteNode;
 
-             int _n = globalconfig.nandu_random;
+             int _nandu = globalconfig.nandu_random;
              if (_xiaochuduoshao > 25){
                  if( _xiaochuduoshao/25 == 12 ){
                      if (_total_cards.Contains(64)== false)
@@ -322,26 +322,26 @@ public class MainScene : Node2D
                  if (_xiaochuduoshao/25 > 12 ){
 
                        if ( _Cell2SpriteNode.Count > 20){
-                         _n = globalconfig.nandu_jiuhuo;
+                         _nandu = globalconfig.nandu_jiuhuo;
                      }else{
-                          _n = globalconfig.nandu_random;
+                          _nandu = globalconfig.nandu_random;
                      }
                  }
 
                  
              }
-                _SpriteNodeRoot.AddChild(_mm);
-              _mm.SetMyIdentity(nandu(_n));
-              _mm.MyCell = new Vector2(3,2);
-              _mm.GlobalPosition = _tilemap.MapToWorld(_mm.MyCell) + _tilemap_offset;
+                _SpriteNodeRoot.AddChild(_node);
+              _node.SetMyIdentity(nandu(_nandu));
+              _node.MyCell = new Vector2(3,2);
+              _node.GlobalPosition = _tilemap.MapToWorld(_node.MyCell) + _tilemap_offset;
                if (IsInstanceValid(_CurrentSpriteNode)&&_last_gameover == false){ 
                  if (_Cell2SpriteNode.Values.ToList().Contains(_CurrentSpriteNode)== false){
                  _CurrentSpriteNode.QueueFree();
                  }
               }
               
-              _CurrentSpriteNode = _mm;
-             _guide.GlobalPosition = _tilemap.MapToWorld(_mm.MyCell);
+              _CurrentSpriteNode = _node;
+             _guide.GlobalPosition = _tilemap.MapToWorld(_node.MyCell);
 
              _IsSlowDroping =true;
              SaveGame();
@@ -358,7 +358,7 @@ public class MainScene : Node2D
              _data.SaveUserData(d);
              _data.SetResumeStatus(true);
          }
-         private List<int> all_indes(){
+         private List<int> all_column_tops(){
             List<int> _list = new List<int>();
             for (int i = (int)map_min.x; i <= map_max.x; i++)
             {
@@ -380,11 +380,11 @@ public class MainScene : Node2D
              if (_nandu ==globalconfig.nandu_jiuhuo ){
                  GD.Print("ret nandu_jiuhuo:",_ret);
                 List<int> _orderlist = _total_cards.OrderBy(x => Guid.NewGuid()).ToList();
-                List<int> _s = all_indes();
-                foreach (int xiaohuijiuhuo in _orderlist)
+                List<int> _column_tops = all_column_tops();
+                foreach (int _card in _orderlist)
                 {
-                    if (_s.Contains(xiaohuijiuhuo)){
-                        _ret = xiaohuijiuhuo;
+                    if (_column_tops.Contains(_card)){
+                        _ret = _card;
 
                     }
                 }
@@ -964,11 +964,11 @@ public class MainScene : Node2D
                  UpdateGiftStatus();
                  _IsStartGame = false;
                  SceneTreeTween _tween=CreateTween().SetParallel();
-                 foreach (var _n in _Cell2SpriteNode.Keys)
+                 foreach (var _cell in _Cell2SpriteNode.Keys)
                  {
-                     _tween.TweenProperty(_Cell2SpriteNode[_n],"rotation",-1,0.1f);
-                     _tween.TweenProperty(_Cell2SpriteNode[_n],"rotation",1,0.1f).SetDelay(0.1f);
-                     _tween.TweenProperty(_Cell2SpriteNode[_n],"rotation",0,0.1f).SetDelay(0.2f);
+                     _tween.TweenProperty(_Cell2SpriteNode[_cell],"rotation",-1,0.1f);
+                     _tween.TweenProperty(_Cell2SpriteNode[_cell],"rotation",1,0.1f).SetDelay(0.1f);
+                     _tween.TweenProperty(_Cell2SpriteNode[_cell],"rotation",0,0.1f).SetDelay(0.2f);
                  }
 
                  _tween.Chain().TweenCallback(this, "_on_randomTextureButton_pressed_ext");
@@ -1066,10 +1066,10 @@ public class MainScene : Node2D
 
                foreach (var _cell in _can_move_vector_list)
                {
-                   test _n = _shandianScene.Instance() as test;
-                   _shandianNodeRoot.AddChild(_n);
+                   test _shandian = _shandianScene.Instance() as test;
+                   _shandianNodeRoot.AddChild(_shandian);
                    Vector2 _global_position = _tilemap.MapToWorld(_cell) + _tilemap_offset;
-                   _n.shandian(_global_position, _cell);
+                   _shandian.shandian(_global_position, _cell);
                }
             }
          }

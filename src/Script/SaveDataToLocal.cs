@@ -8,7 +8,7 @@ public class SaveDataToLocal : Node2D
     string _db_pwd = "0x2";
     public override void _Ready()
     {
-        _db_pwd = "0x"+OS.GetUniqueId(); ;
+        _db_pwd = "0x"+OS.GetUniqueId();
     }
     
     private void Setdata(Godot.Collections.Dictionary _data)

@@ -70,7 +70,7 @@ public class TapAdScene : Godot.Node
 			
 			Random r = new Random(Guid.NewGuid().GetHashCode());
 			
-			_BannerTimer.WaitTime = r.Next(25,50)* 1.0f;
+			_BannerTimer.WaitTime = r.Next(25,50);
 			_BannerTimer.OneShot = false;
 			_BannerTimer.Start();
 		}

@@ -12,8 +12,7 @@ public class breakEffect : Sprite
 
     public void StartEffect()
     {
-        var vec2 = new Vector2(this.Position.x + 45, this.Position.y + 45);
-        this._center_position.Position = vec2;
+        this._center_position.Position = new Vector2(this.Position.x + 45, this.Position.y + 45);
 
         CreateSheetSprite();
 
@@ -50,7 +49,7 @@ public class breakEffect : Sprite
                 
                 //切割的vector2对应的是texture的x和y坐标
                 spr.RegionRect =  new Rect2(
-                                    new Vector2((float)x,(float)y),
+                                    new Vector2(x,y),
                                     new Vector2(25,25)
                                     );// 这个region_rect参数是Rect2的数据模型
                 var dir = this._center_position.Position.DirectionTo(spr.Position);

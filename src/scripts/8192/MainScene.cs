@@ -559,7 +559,6 @@ public class MainScene : Node2D
         }
         private void MergeSquareCallBack(List<Vector2> _dengdaichuli){
             GD.Print("MergeSquareCallBack");
-            int _n = _NumberOfSuccessiveMerges;
             
             foreach (Vector2 _index in _dengdaichuli)
             {
@@ -713,7 +712,7 @@ public class MainScene : Node2D
                 return  ;
             }
             var _vector2 = _tilemap.MapToWorld(_lastMap);
-            var _newPosition = new Vector2((_vector2+_tilemap_offset).x , (_vector2+_tilemap_offset).y);
+            var _newPosition = _vector2+_tilemap_offset;
               _DropingTween.InterpolateProperty(_CurrentSpriteNode,"global_position",
                  _CurrentSpriteNode.GlobalPosition,_newPosition,0.3f,
                  Tween.TransitionType.Sine,Tween.EaseType.InOut,0);
@@ -949,8 +948,8 @@ public class MainScene : Node2D
          var _tween =CreateTween();
          
          for(int i =0 ;i<2;i++){
-             _tween.TweenProperty((GetNode("Contorl/Dotline") as Sprite),"visible",false,0.1f);
-             _tween.TweenProperty((GetNode("Contorl/Dotline") as Sprite),"visible",true,0.1f);
+             _tween.TweenProperty(GetNode("Contorl/Dotline"),"visible",false,0.1f);
+             _tween.TweenProperty(GetNode("Contorl/Dotline"),"visible",true,0.1f);
          }
      }
      

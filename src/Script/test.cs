@@ -148,7 +148,6 @@ public class test : Node2D
 		double dx = (x2 - x1) / distance;
 		double dy = (y2 - y1) / distance;
 
-		double[] lineDistance = new double[4];
 		double[,] points = new double[,]{
 			{0,0},
 			{0,0},
@@ -160,8 +159,7 @@ public class test : Node2D
 		for (int i = 0;i<4;i++)
 		{
 			double ws = ( i+ 1)/5.0;
-			lineDistance[i] = x1 + dx * distance * ws;
-			points[i , 0] = lineDistance[i];
+			points[i , 0] = x1 + dx * distance * ws;
 			points[i , 1] = y1 + dy * distance * ws;
 		
 		}
